@@ -1,0 +1,7 @@
+namespace torneTec.Veos.Components
+{
+    public interface IApplicationCoreServices
+    {
+        ApplicationEnvironment ApplicationEnvironment { get; }
+    }
+}
