@@ -187,7 +187,7 @@ namespace torneTec.Veos.Components.SimulatorKernelApplication.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VEOS Simulator is already running..
+        ///   Looks up a localized string similar to VEOS Simulator registered..
         /// </summary>
         internal static string VeosSimulatorRegistered {
             get {
