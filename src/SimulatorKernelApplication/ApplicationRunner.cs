@@ -95,13 +95,8 @@ namespace torneTec.Veos.Components.SimulatorKernelApplication
             localStopEvent.Dispose();
             initEvent.Dispose();
 
-            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
-            {
-                // The mutex is released only on Windows; elsewhere it is disposed of without
-                // ReleaseMutex.
-                mutex.ReleaseMutex();
-                mutex.Dispose();
-            }
+            mutex.ReleaseMutex();
+            mutex.Dispose();
         }
 
         #endregion

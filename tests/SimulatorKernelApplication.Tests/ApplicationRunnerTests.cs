@@ -8,14 +8,14 @@ namespace torneTec.Veos.Components.SimulatorKernelApplication.Tests
     public class ApplicationRunnerTests
     {
         [Fact]
-        public async Task ShutdownRequestedByTheKernel_EndsRun()
+        public void ShutdownRequestedByTheKernel_EndsRun()
         {
             using var runner = new ApplicationRunner();
             Task run = Task.Run(() => runner.Run(null));
 
             KernelDataForwarder.Instance.RequestSimulatorShutdown();
 
-            await run.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.True(run.Wait(TimeSpan.FromSeconds(30)));
         }
     }
 }
