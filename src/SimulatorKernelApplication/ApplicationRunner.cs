@@ -174,11 +174,11 @@ namespace torneTec.Veos.Components.SimulatorKernelApplication
             return mutexSecurity;
         }
 
-        private static EventWaitHandle CreateGlobalProcessStopEvent(string processNameWithArguments)
+        private static EventWaitHandle CreateGlobalProcessStopEvent(string processName)
         {
             // The name is built from the process name, so the runner and StopRunningSimulator
             // reach the same event only when both run under the same process name.
-            var eventName = $@"Global\torneTec.VEOS.{processNameWithArguments}.Stop";
+            var eventName = $@"Global\torneTec.VEOS.{processName}.Stop";
             EventWaitHandle processStopEvent;
             bool created;
 
