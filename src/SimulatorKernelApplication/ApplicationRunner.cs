@@ -139,14 +139,12 @@ namespace torneTec.Veos.Components.SimulatorKernelApplication
         {
             var mutexName = "torneTec.VEOS.Process." +
                             ProcessUtilities.CurrentProcessName;
-            Mutex processMutex;
-            bool onlyInstance;
             
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
                 // The Global prefix makes the name visible across sessions, so instances started
                 // by different users still count as duplicates.
-                processMutex = new Mutex(false, @"Global\" + mutexName, out onlyInstance);
+                var processMutex = new Mutex(false, @"Global\" + mutexName, out bool onlyInstance);
                 // Access rules are applied only by the creator, so an instance that merely opens
                 // an existing mutex never overwrites its security.
                 if (onlyInstance)
@@ -157,7 +155,7 @@ namespace torneTec.Veos.Components.SimulatorKernelApplication
                 return processMutex;    
             }
 
-            return new Mutex(false, mutexName, out onlyInstance);
+            return new Mutex(false, mutexName);
         }
 
         private static MutexSecurity CreateMutexSecurity()
@@ -179,10 +177,7 @@ namespace torneTec.Veos.Components.SimulatorKernelApplication
             // The name is built from the process name, so the runner and StopRunningSimulator
             // reach the same event only when both run under the same process name.
             var eventName = $@"Global\torneTec.VEOS.{processName}.Stop";
-            EventWaitHandle processStopEvent;
-            bool created;
-
-            processStopEvent = new EventWaitHandle(false, EventResetMode.AutoReset, eventName, out created);
+            var processStopEvent = new EventWaitHandle(false, EventResetMode.AutoReset, eventName, out bool created);
             // As with the mutex, only the creating process sets the access rules.
             if (created)
             {
